@@ -66,18 +66,16 @@ namespace Gov.VA.RAMS.RAMSUtil
         public SqlDataReader RunSQLResturnDS(string sqlQuery)
         {
 
-            // Every call builds a new connection from the current string and replaces the stored
-            // one, so a later RunSQL or CloseSQLConnection acts on this reader's connection.
-            _sqlConnection = new SqlConnection(_sqlConn);
+            var sqlConnection = new SqlConnection(_sqlConn);
 
             // Execute command
             var sqlCommand = new SqlCommand();
             sqlCommand.CommandText = sqlQuery;
             sqlCommand.CommandType = CommandType.Text;
-            sqlCommand.Connection = _sqlConnection;
+            sqlCommand.Connection = sqlConnection;
 
             // Open sql bridge
-            _sqlConnection.Open();
+            sqlConnection.Open();
 
             // This closes the connection when the reader is closed, so no need to close connection below 
             return sqlCommand.ExecuteReader(CommandBehavior.CloseConnection);
@@ -89,8 +87,6 @@ namespace Gov.VA.RAMS.RAMSUtil
             // Close sql bridge if opened
             if (_sqlConnection != null && _sqlConnection.State != ConnectionState.Closed)
             {
-                // If the stored connection belongs to a reader that is still being read, closing
-                // it here ends that reader too.
                 _sqlConnection.Close();
 
             }
